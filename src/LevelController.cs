@@ -191,6 +191,7 @@ public class LevelController : MonoBehaviour
         while (m_LastPrefab != null && !_newPrefab.IsCompatible(m_LastPrefab.ID));
 
         _newPrefab = Instantiate(_newPrefab, m_LevelObjectParent);
+        m_LastPrefab = _newPrefab;
         _newPrefab.transform.position = m_LevelPrefabSpawnPoint.position;
 
         // The integer upper bound is exclusive, so with MaxPowerUpsPerSection 2 a section gets 0,
