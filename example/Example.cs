@@ -45,7 +45,7 @@ public class Example
         player.AddComponent<Animator>();
         player.AddComponent<Rigidbody2D>();
         Player = player.AddComponent<PlayerController>();
-        Player.Settings = new PlayerController.PlayerSettings { JumpSpeed = 8, RecoverSpeed = 50 };
+        Player.Settings = new PlayerController.PlayerSettings { JumpSpeed = 8, RecoverSpeed = 1 };
         Scene.Set(Player, ("m_Canvas", Canvas.AddComponent<Canvas>()));
         Scene.Set(new GameObject("Congrats").AddComponent<Congrats>(), ("toActivate", Birthday = new GameObject("Birthday")));
         Ground = Collider("Level");

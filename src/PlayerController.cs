@@ -64,9 +64,8 @@ public class PlayerController : MonoBehaviour
         }
         else if (transform.position.x < m_InitialPosition.x)
         {
-            // Only the x velocity is set, so the current fall or jump is kept. The push is scaled
-            // by frame time.
-            m_Rigidbody.velocity = new Vector2(Settings.RecoverSpeed * Time.deltaTime, m_Rigidbody.velocity.y);
+            // Only the x velocity is set, so the current fall or jump is kept.
+            m_Rigidbody.velocity = new Vector2(Settings.RecoverSpeed, m_Rigidbody.velocity.y);
         }
     }
 

@@ -114,7 +114,7 @@ public class JobTests
         Body.velocity = new Vector2(0, 3);
         game.Run("wait 0.02");
         Assert.False(game.Canvas.activeSelf);
-        Assert.Equal(new Vector2(50 * 0.02f, 3), Body.velocity);
+        Assert.Equal(new Vector2(1, 3), Body.velocity);
         game.Run("push 0.2");
         game.Run("wait 0.02");
         Assert.True(game.Canvas.activeSelf);
