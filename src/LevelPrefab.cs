@@ -16,7 +16,7 @@ public class LevelPrefab : MonoBehaviour
     public int[] CompatibleIDs;
     public Vector3[] PowerUpSpawnPoints;
 
-    Stack<int> m_UnusedSpanPointIdxs;
+    Stack<int> m_UnusedSpawnPointIdxs;
 
     void Awake()
     {
@@ -29,7 +29,7 @@ public class LevelPrefab : MonoBehaviour
 
         // Ordering by a random key of -1, 0 or 1 shuffles the indices, and the stack hands out
         // each spawn point only once.
-        m_UnusedSpanPointIdxs = new Stack<int>(_idxList.OrderBy(i => Random.Range(-1, 2)));
+        m_UnusedSpawnPointIdxs = new Stack<int>(_idxList.OrderBy(i => Random.Range(-1, 2)));
     }
 
     public bool IsCompatible(int otherID)
@@ -39,10 +39,10 @@ public class LevelPrefab : MonoBehaviour
 
     public void SpawnPowerUp(GameObject powerUpPrefab)
     {
-        if (m_UnusedSpanPointIdxs.Count == 0) return;
+        if (m_UnusedSpawnPointIdxs.Count == 0) return;
 
         GameObject _instance = Instantiate(powerUpPrefab, transform);
-        _instance.transform.localPosition = PowerUpSpawnPoints[m_UnusedSpanPointIdxs.Pop()];
+        _instance.transform.localPosition = PowerUpSpawnPoints[m_UnusedSpawnPointIdxs.Pop()];
     }
 
     void OnTriggerEnter2D(Collider2D collision)
